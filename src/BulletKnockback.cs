@@ -149,9 +149,7 @@ public class BulletKnockback : Script
     // Checks the .ini value of the specfic given weapon's hash and returns it if found, otherwise returns 0
     private int getConfigForce(WeaponHash hash)
     {
-        int configValue = config.GetValue<int>("Configuration", hash.ToString(), 0);
-
-        return configValue;
+        return config.GetValue<int>("Configuration", hash.ToString(), 0);
     }
 
 }
